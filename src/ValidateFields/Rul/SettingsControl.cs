@@ -323,6 +323,7 @@ namespace ValidateFields.Rul
                 ruleset.AppData<System.Globalization.CultureInfo>("Locale", System.Globalization.CultureInfo.CurrentCulture);
                 ruleset.AppData<string>("PageTypes", scvm.Misc_ParentBindings);
                 ruleset.AppData<string>("XML", strRuleset);
+                ruleset.Result = System.Windows.Forms.DialogResult.OK;
 
                 this.Ruleset.FireEvent("Save", System.Windows.Forms.DialogResult.OK);
             }

@@ -15,6 +15,7 @@ namespace ValidateFields.Rul
         public Frame(Ruleset ruleset)
         {
             InitializeComponent();
+            validateUI.OnSelectedDCONode(ruleset._dcoNode);
             validateUI.Ruleset = ruleset;
         }
 
