@@ -15,10 +15,7 @@ namespace ValidateFields.Tests
         [Fact]
         public void SavedSettingsMergeIntoTheRulesetTemplateOneRulePerField()
         {
-            var amount = new ValidateProperties();
-            amount.length_Max.StrParam = 12;
-            amount.length_Max.Enabled = true;
-            var settings = new Dictionary<string, object> { { "Amount", amount }, { "Date", new ValidateProperties() } };
+            var settings = new Dictionary<string, object> { { "Amount", SettingsXmlTests.WithLengthMax(12) }, { "Date", new ValidateProperties() } };
             var encoded = Global.ToEncodedXML(settings, SetupXml, typeof(ValidateProperties), "F");
 
             var rules = MergedRules(encoded);

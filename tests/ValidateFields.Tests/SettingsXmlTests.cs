@@ -12,7 +12,7 @@ namespace ValidateFields.Tests
     {
         private const string SetupXml = "<S><D type=\"Invoice\" /><P type=\"Invoice\" /><F type=\"Invoice\" /><P type=\"Page\" /><F type=\"Page\" /><F type=\"Amount\" /><F type=\"AmountDue\" /></S>";
 
-        private static ValidateProperties WithLengthMax(int max)
+        internal static ValidateProperties WithLengthMax(int max)
         {
             var props = new ValidateProperties();
             props.length_Max.StrParam = max;
