@@ -1,6 +1,7 @@
 namespace ValidateFields.Rul
 {
     using DCAppleLib;
+    using System.Linq;
     using System.Xml;
     using System.Xml.Linq;
     using System.Windows.Forms;
@@ -84,7 +85,7 @@ namespace ValidateFields.Rul
                     foreach (XmlNode node5 in oldChild.SelectNodes(".//func"))
                     {
                         XmlNodeList list3 = node5.SelectNodes(".//a[@disabled and string-length(@disabled)=4]");
-                        foreach (XmlNode node6 in list3)
+                        foreach (XmlNode node6 in list3.Cast<XmlNode>().ToList())
                         {
                             node5.RemoveChild(node6);
                         }
