@@ -318,9 +318,9 @@ namespace ValidateFields.Rul
             string strRuleset = scvm.Save();
             if (!String.IsNullOrWhiteSpace(strRuleset))
             {
-                // The locale is stored with the XML, presumably so culture-sensitive values such
-                // as dates can be read back in the same format.
-                ruleset.AppData<System.Globalization.CultureInfo>("Locale", System.Globalization.CultureInfo.CurrentCulture);
+                // The locale that the dates were written in is stored with the XML, so that they
+                // are read back in the same format.
+                ruleset.AppData<System.Globalization.CultureInfo>("Locale", scvm.culture);
                 ruleset.AppData<string>("PageTypes", scvm.Misc_ParentBindings);
                 ruleset.AppData<string>("XML", strRuleset);
                 ruleset.Result = System.Windows.Forms.DialogResult.OK;

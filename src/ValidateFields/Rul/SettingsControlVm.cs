@@ -28,7 +28,7 @@ namespace ValidateFields.Rul
         private Ruleset _ruleset = null;
 
         // Constant ValidateProperties objects
-        private CultureInfo culture = CultureInfo.CurrentCulture;
+        internal CultureInfo culture = CultureInfo.CurrentCulture;
         private ValidateProperties defaultProperties = new ValidateProperties();
         private ValidateProperties disabledDefaultProperties;
         private Dictionary<string, ValidateProperties> fieldProperties = new Dictionary<string, ValidateProperties>();
@@ -979,8 +979,8 @@ namespace ValidateFields.Rul
                 // end is kept.
                 var newBeginDate = value <= endDate ? value : endDate.Subtract(new TimeSpan(1, 0, 0, 0));
                 // The other end keeps its TODAY marker rather than being frozen to a date.
-                var endStr = !Date_Range_End_IsToday ? endDate.Date.ToShortDateString() : "TODAY";
-                ActiveProp.date_Range.StrParam = string.Concat(newBeginDate.Date.ToShortDateString(), ",", endStr);
+                var endStr = !Date_Range_End_IsToday ? endDate.Date.ToString("d", culture) : "TODAY";
+                ActiveProp.date_Range.StrParam = string.Concat(newBeginDate.Date.ToString("d", culture), ",", endStr);
                 RaisePropertyChanged(() => Date_Range_Begin);
             }
         }
@@ -996,8 +996,8 @@ namespace ValidateFields.Rul
                 if (ActiveProp == defaultProperties) return;
                 // Turning TODAY off freezes the currently resolved begin date as a literal date.
                 // Date_Range_Begin is raised because its value may change.
-                var beginStr = value ? "TODAY" : Date_Range_Begin.Date.ToShortDateString();
-                var endStr = !Date_Range_End_IsToday ? Date_Range_End.Date.ToShortDateString() : "TODAY";
+                var beginStr = value ? "TODAY" : Date_Range_Begin.Date.ToString("d", culture);
+                var endStr = !Date_Range_End_IsToday ? Date_Range_End.Date.ToString("d", culture) : "TODAY";
                 ActiveProp.date_Range.StrParam = string.Concat(beginStr, ",", endStr);
                 RaisePropertyChanged(() => Date_Range_Begin);
                 RaisePropertyChanged(() => Date_Range_Begin_IsToday);
@@ -1023,8 +1023,8 @@ namespace ValidateFields.Rul
                 // An end before the begin is moved to the day after the begin. An end equal to the
                 // begin is kept.
                 var newEndDate = value >= beginDate ? value : beginDate.AddDays(1);
-                var beginStr = !Date_Range_Begin_IsToday ? beginDate.Date.ToShortDateString() : "TODAY";
-                ActiveProp.date_Range.StrParam = string.Concat(beginStr, ",", newEndDate.Date.ToShortDateString());
+                var beginStr = !Date_Range_Begin_IsToday ? beginDate.Date.ToString("d", culture) : "TODAY";
+                ActiveProp.date_Range.StrParam = string.Concat(beginStr, ",", newEndDate.Date.ToString("d", culture));
                 RaisePropertyChanged(() => Date_Range_End);
             }
         }
@@ -1038,9 +1038,9 @@ namespace ValidateFields.Rul
             set
             {
                 if (ActiveProp == defaultProperties) return;
-                var beginStr = !Date_Range_Begin_IsToday ? Date_Range_Begin.Date.ToShortDateString() : "TODAY";
+                var beginStr = !Date_Range_Begin_IsToday ? Date_Range_Begin.Date.ToString("d", culture) : "TODAY";
                 // Turning TODAY off freezes the currently resolved end date as a literal date.
-                var endStr = value ? "TODAY" : Date_Range_End.Date.ToShortDateString();
+                var endStr = value ? "TODAY" : Date_Range_End.Date.ToString("d", culture);
                 ActiveProp.date_Range.StrParam = string.Concat(beginStr, ",", endStr);
                 RaisePropertyChanged(() => Date_Range_End);
                 RaisePropertyChanged(() => Date_Range_End_IsToday);
