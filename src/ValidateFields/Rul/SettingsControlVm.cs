@@ -1622,7 +1622,9 @@ namespace ValidateFields.Rul
             RaisePropertyChanged(() => Date_Past);
 
             RaisePropertyChanged(() => Date_Range_Enabled);
+            RaisePropertyChanged(() => Date_Range_Begin);
             RaisePropertyChanged(() => Date_Range_Begin_IsToday);
+            RaisePropertyChanged(() => Date_Range_End);
             RaisePropertyChanged(() => Date_Range_End_IsToday);
 
             RaisePropertyChanged(() => Date_Reformat);
