@@ -112,9 +112,7 @@ namespace ValidateFields.Rul
             // Pads with a space only where the neighbouring character is not already a space. Text
             // such as "a+b" with the caret at 2 becomes "a+ 'X' b".
             string preSpace = ((cursorPos > 0) && (currentExpression.Substring(cursorPos - 1, 1) != " ")) ? " " : "";
-            // The length-2 bound means no trailing space is added when the caret is in the last
-            // two characters.
-            string postSpace = ((cursorPos < currentExpression.Length - 2) && (currentExpression.Substring(cursorPos, 1) != " ")) ? " " : "";
+            string postSpace = ((cursorPos < currentExpression.Length) && (currentExpression.Substring(cursorPos, 1) != " ")) ? " " : "";
             string textBeforeCursor = currentExpression.Substring(0, cursorPos);
             string textAfterCursor = currentExpression.Substring(cursorPos);
             scvm.Num_Calc_Expr = String.Format("{0}{1}'{2}'{3}{4}", textBeforeCursor, preSpace, strSelected, postSpace, textAfterCursor);
