@@ -72,22 +72,22 @@ namespace ValidateFields.Rul
             // Starts at 1 because the first child is the dcomap element updated above.
             for (int i = 1; i < childNodes.Count; i++)
             {
-                XmlNode oldChild = childNodes[i];
+                XmlNode ruleNode = childNodes[i];
                 // A disabled attribute 4 characters long is the value "true". Each matching func
                 // is removed, and disabled actions are pruned from the funcs that remain.
-                XmlNodeList list2 = oldChild.SelectNodes(".//func[@disabled and string-length(@disabled)=4]");
-                if (list2.Count != count)
+                XmlNodeList disabledFuncs = ruleNode.SelectNodes(".//func[@disabled and string-length(@disabled)=4]");
+                if (disabledFuncs.Count != count)
                 {
-                    foreach (XmlNode node2 in list2)
+                    foreach (XmlNode disabledFunc in disabledFuncs)
                     {
-                        oldChild.RemoveChild(node2);
+                        ruleNode.RemoveChild(disabledFunc);
                     }
-                    foreach (XmlNode node5 in oldChild.SelectNodes(".//func"))
+                    foreach (XmlNode funcNode in ruleNode.SelectNodes(".//func"))
                     {
-                        XmlNodeList list3 = node5.SelectNodes(".//a[@disabled and string-length(@disabled)=4]");
-                        foreach (XmlNode node6 in list3.Cast<XmlNode>().ToList())
+                        XmlNodeList disabledActions = funcNode.SelectNodes(".//a[@disabled and string-length(@disabled)=4]");
+                        foreach (XmlNode disabledAction in disabledActions.Cast<XmlNode>().ToList())
                         {
-                            node5.RemoveChild(node6);
+                            funcNode.RemoveChild(disabledAction);
                         }
                     }
                 }
@@ -134,7 +134,7 @@ namespace ValidateFields.Rul
                 case "Application":
                     // A value that is null or of the wrong type leaves the previous application
                     // reference unchanged.
-                    if (oValue != null && oValue is DCAppleLib.IDCAppInfo)
+                    if (oValue is DCAppleLib.IDCAppInfo)
                     {
                         this._appInfo = oValue as DCAppleLib.IDCAppInfo;
                     }
@@ -151,7 +151,7 @@ namespace ValidateFields.Rul
                     break;
 
                 case "SetupDCO":
-                    if (oValue != null && oValue is TDCOLib.IDCOSetup)
+                    if (oValue is TDCOLib.IDCOSetup)
                     {
                         this._dcoSetup = oValue as TDCOLib.IDCOSetup;
                     }
@@ -176,7 +176,7 @@ namespace ValidateFields.Rul
                 case "CurrentSetupDCO":
                     if ((oValue == null) || (oValue is TDCOLib.IDCOSetupNode))
                     {
-                        this._dcoNode = ((oValue == null) ? null : (oValue as TDCOLib.IDCOSetupNode));
+                        this._dcoNode = oValue as TDCOLib.IDCOSetupNode;
                     }
                     if (this.CheckSettingsLoaded())
                     {
@@ -198,9 +198,9 @@ namespace ValidateFields.Rul
         public override int ShowRuleset()
         {
             Frame frame = new Frame(this);
-            bool? nullable = frame.ShowDialog();
+            bool? dialogResult = frame.ShowDialog();
             // Returns 1 when the dialog result is true; false or null both return 2.
-            return ((nullable.GetValueOrDefault() == true) && nullable.HasValue ? 1 : 2);
+            return (dialogResult == true ? 1 : 2);
         }
     }
 }
