@@ -3,8 +3,6 @@ namespace ValidateFields.Rul
     using System;
     using System.Collections.Generic;
     using System.Reflection;
-    using ValidateFields.Rul.Properties;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Default state for every function and action in the rule. Serialization finds members by
@@ -91,21 +89,19 @@ namespace ValidateFields.Rul
         public override string ToString()
         {
             string outerXml = string.Format("<r d='{0}'>", this.rule.Disabled);
-            Type typeFromHandle = typeof(Dynamic.DAction);
-            Type type2 = typeof(Dynamic.DFunction);
+            Type actionType = typeof(Dynamic.DAction);
+            Type functionType = typeof(Dynamic.DFunction);
             FieldInfo[] fields = typeof(ValidateProperties).GetFields(BindingFlags.Public | BindingFlags.Instance);
-            foreach (FieldInfo info in fields)
+            foreach (FieldInfo field in fields)
             {
-                Dynamic.DAction action;
-                Dynamic.DFunction function;
-                if (info.FieldType == typeFromHandle)
+                if (field.FieldType == actionType)
                 {
-                    action = (Dynamic.DAction)info.GetValue(this);
+                    Dynamic.DAction action = (Dynamic.DAction)field.GetValue(this);
                     outerXml = outerXml + action.ToXML().OuterXml;
                 }
-                else if (info.FieldType == type2)
+                else if (field.FieldType == functionType)
                 {
-                    function = (Dynamic.DFunction)info.GetValue(this);
+                    Dynamic.DFunction function = (Dynamic.DFunction)field.GetValue(this);
                     outerXml = outerXml + function.ToXML().OuterXml;
                 }
             }
