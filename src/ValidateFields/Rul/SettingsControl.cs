@@ -2,14 +2,11 @@ namespace ValidateFields.Rul
 {
     using DCAppleLib;
     using System;
-    using System.CodeDom.Compiler;
     using System.Collections.Generic;
-    using System.Diagnostics.CodeAnalysis;
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using System.Windows.Media.Animation;
     using TDCOLib;
     using ValidateFields.Rul.Properties;
     
@@ -133,7 +130,7 @@ namespace ValidateFields.Rul
             }
             // Sizes the list to about ten rows from the current average row height, capped at
             // MaxHeight.
-            lstBox.Height = Math.Min(lstBox.ActualHeight / lstBox.Items.Count * 10, lstBox.MaxHeight);
+            lstBox.Height = Math.Min(lstBox.ActualHeight / lstBox.Items.Count * Consts.NUM_DISPLAYED_CALC_FIELD_TYPES, lstBox.MaxHeight);
         }
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)
@@ -160,11 +157,11 @@ namespace ValidateFields.Rul
                 return;
             }
 
-            Expander exp = (Expander)sender;
-            foreach (Expander expExp in listExpSections)
+            Expander expanded = (Expander)sender;
+            foreach (Expander expander in listExpSections)
             {
                 // Only one section stays open unless the UI_ExpandMulti setting allows several.
-                expExp.IsExpanded = ((expExp == exp) || (expandMulti && expExp.IsExpanded));
+                expander.IsExpanded = ((expander == expanded) || (expandMulti && expander.IsExpanded));
             }
         }
 
@@ -205,7 +202,7 @@ namespace ValidateFields.Rul
         private void ValidateField_Click(object sender, RoutedEventArgs e)
         {
             // Only a selected node of type 3 can be added as a validated field.
-            if ((scvm == null) || ((selectedNode.Name == null) || (selectedNode.ObjectType != 3)))
+            if ((scvm == null) || ((selectedNode.Name == null) || (selectedNode.ObjectType != Consts.DCO_FIELD)))
             {
                 return;
             }
@@ -221,11 +218,11 @@ namespace ValidateFields.Rul
 
             scvm.LoadAll();
 
-            if ((selectedNode.Name == null) || (selectedNode.ObjectType != 3))
+            if ((selectedNode.Name == null) || (selectedNode.ObjectType != Consts.DCO_FIELD))
             {
                 scvm.SelectedField = null;
             }
-            else if ((selectedNode.Name != null) && (selectedNode.ObjectType == 3))
+            else
             {
                 scvm.SelectedField = selectedNode.Name;
             }
@@ -245,7 +242,7 @@ namespace ValidateFields.Rul
             }
 
 
-            bool cancancel = true;
+            bool canClose = true;
 
             if (this.scvm.SettingsHaveChangedEx())
             {
@@ -258,9 +255,9 @@ namespace ValidateFields.Rul
                 {
                     this.Load();
                 }
-                cancancel = (mbResult != MessageBoxResult.Cancel);
+                canClose = (mbResult != MessageBoxResult.Cancel);
             }
-            return cancancel;
+            return canClose;
         }
 
         /// <summary>
@@ -277,7 +274,7 @@ namespace ValidateFields.Rul
                 return;
             }
 
-            if ((selectedNode.Name == null) || (selectedNode.ObjectType != 3))
+            if ((selectedNode.Name == null) || (selectedNode.ObjectType != Consts.DCO_FIELD))
             {
                 if (scvm.SelectedField == null)
                 {
@@ -344,7 +341,7 @@ namespace ValidateFields.Rul
                 scvm = scvm ?? new SettingsControlVm(ruleset._appInfo, ruleset._dcoSetup, ruleset);
 
                 // Applies a field that was selected before the ruleset was attached.
-                if ((selectedNode.Name != null) && ((selectedNode.ObjectType == 3) && (scvm.SelectedField != selectedNode.Name)))
+                if ((selectedNode.Name != null) && ((selectedNode.ObjectType == Consts.DCO_FIELD) && (scvm.SelectedField != selectedNode.Name)))
                 {
                     scvm.SelectedField = selectedNode.Name;
                 }
