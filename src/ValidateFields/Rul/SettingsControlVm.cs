@@ -2,11 +2,9 @@ using DCAppleLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
 using TDCOLib;
 using System.Windows;
 using System.Windows.Forms;
@@ -1414,19 +1412,19 @@ namespace ValidateFields.Rul
                 _miscLookupSources = new SortedDictionary<string, string>();
                 XmlDocument dcaSetupXML = new XmlDocument();
                 dcaSetupXML.LoadXml(_dcAppInfo.FullXML);
-                foreach (XmlNode a in dcaSetupXML.DocumentElement.SelectNodes(".//k/k[@cs]"))
+                foreach (XmlNode sourceNode in dcaSetupXML.DocumentElement.SelectNodes(".//k/k[@cs]"))
                 {
-                    var a1 = a.Attributes["name"].Value;
-                    var a2 = a.ParentNode.Attributes["name"].Value;
-                    var a3 = a.ParentNode.ParentNode;
+                    var sourceName = sourceNode.Attributes["name"].Value;
+                    var parentName = sourceNode.ParentNode.Attributes["name"].Value;
+                    var grandparentNode = sourceNode.ParentNode.ParentNode;
                     // A parent key named with a "dco_" prefix (any case) is shortened and joined
                     // to the child. Parent "dco_Main" with child "Db1" gives the key "Main:Db1".
                     // Otherwise the child name alone is the key.
-                    var key = a2.ToLowerInvariant().StartsWith("dco_") ? a2.Substring(4) + ":" + a1 : a1;
+                    var key = parentName.ToLowerInvariant().StartsWith("dco_") ? parentName.Substring(4) + ":" + sourceName : sourceName;
                     // The grandparent name is included only when it is also a "k" node.
                     // Grandparent "G", parent "dco_Main" and child "Db1" give
                     // "@APPVAR(G/dco_Main/Db1:cs)".
-                    var val = string.Format("@APPVAR({0}{1}/{2}:cs)", (a3.Name == "k" ? a3.Attributes["name"].Value + "/" : ""), a2, a1);
+                    var val = string.Format("@APPVAR({0}{1}/{2}:cs)", (grandparentNode.Name == "k" ? grandparentNode.Attributes["name"].Value + "/" : ""), parentName, sourceName);
                     // On a repeated key the first source found wins.
                     if (!_miscLookupSources.ContainsKey(key)) _miscLookupSources.Add(key, val);
                 }
@@ -1476,12 +1474,12 @@ namespace ValidateFields.Rul
             get
             {
                 var parentTypes = new List<string>();
-                var ignoredNodeNames = new string[] { "B", "D", "P" };
+                var parentNodeNames = new string[] { "B", "D", "P" };
                 foreach (string key in fieldProperties.Keys)
                 {
                     if (IsValidationEnabledByFieldName(key))
                     {
-                        foreach (var nodeName in ignoredNodeNames)
+                        foreach (var nodeName in parentNodeNames)
                         {
                             // Looks for each enabled field under batch, document and page nodes of
                             // the DCO. Entries are kept as "node|type" so the sort below groups
@@ -1503,13 +1501,13 @@ namespace ValidateFields.Rul
                 string strBinds = "";
                 foreach (var parentType in parentTypes)
                 {
-                    var index0 = parentType.Split('|')[0];
-                    var index1 = parentType.Split('|')[1];
+                    var parentNodeName = parentType.Split('|')[0];
+                    var parentTypeName = parentType.Split('|')[1];
                     // Batch (B) parents are written as a bare "B,". Document and page parents
                     // become "X:type,X=type,". An enabled field "Total" under document type "Doc"
                     // and page type "Inv", with PageTypes "F=Extra", yields
                     // "D:Doc,D=Doc,P:Inv,P=Inv,F=Extra".
-                    strBinds += (index0 == ignoredNodeNames[0] ? "B," : string.Format("{0}:{1},{0}={1},", index0, index1));
+                    strBinds += (parentNodeName == parentNodeNames[0] ? "B," : string.Format("{0}:{1},{0}={1},", parentNodeName, parentTypeName));
                 }
 
                 // Add in any conditional-only settings from the DCA rule
@@ -1551,8 +1549,8 @@ namespace ValidateFields.Rul
                 _cachedSetupDCO.LoadXml(_dcoSetup.XML);
                 // The selection is kept only if the field exists in the new DCO and has settings.
                 // Otherwise it is cleared, which refreshes the UI.
-                var bCacheFields = _cachedSetupDCO.SelectSingleNode("/S/F[@type = '" + SelectedField + "']") != null;
-                SelectedField = (SelectedField != null && bCacheFields != false && fieldProperties.ContainsKey(SelectedField)) ? SelectedField : null;
+                var bFieldInDco = _cachedSetupDCO.SelectSingleNode("/S/F[@type = '" + SelectedField + "']") != null;
+                SelectedField = (SelectedField != null && bFieldInDco && fieldProperties.ContainsKey(SelectedField)) ? SelectedField : null;
                 // Drops the cached field list so it is rebuilt from the new DCO.
                 _miscCachedFields = null;
                 RaisePropertyChanged(() => Misc_Fields);
@@ -1572,7 +1570,7 @@ namespace ValidateFields.Rul
                 var msg = string.IsNullOrWhiteSpace(SelectedField) ? Properties.Resources.genValidateFieldChkContent : string.Format("{0}, {1}", Properties.Resources.genValidateFieldChkContent, SelectedField.Replace("_", "__"));
                 // A message over 95 characters becomes its first 95 characters plus "...", 98 in
                 // all.
-                msg = (msg.Length > 95) ? msg.Substring(0, 95) + "..." : msg;
+                msg = (msg.Length > Consts.MAX_SELECTED_FIELD_DISPLAY_LENGTH) ? msg.Substring(0, Consts.MAX_SELECTED_FIELD_DISPLAY_LENGTH) + "..." : msg;
                 return msg;
             }
         }
