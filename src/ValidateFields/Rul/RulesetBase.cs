@@ -20,7 +20,7 @@ namespace ValidateFields.Rul {
         /// </summary>
         private bool bCreated;
         private Object oEvent;
-        private EventHandler d;
+        private EventHandler callBackHandler;
 
         // Base Get and Set use these various Abstract functions in a common way, these can therefore be called from
         // any subclass without custom processing in each sub-class
@@ -41,7 +41,7 @@ namespace ValidateFields.Rul {
                 KeyValueConfigurationElement appsetting;
                 appsetting = cfg.AppSettings.Settings[settingName];
                 if (null != appsetting)
-                    return appsetting.Value.ToString();
+                    return appsetting.Value;
                 // The name is not in this file, so the compiled default is used. An unknown name
                 // throws here and ends in the catch.
                 return Properties.Settings.Default[settingName].ToString();
@@ -72,7 +72,7 @@ namespace ValidateFields.Rul {
             // opens fail, AppString returns "" and AppData throws.
             this.cfg = null;
             string strFile = Assembly.GetExecutingAssembly().Location;
-            string strTemp = System.IO.Path.GetFileName(strFile);
+            string strFileName = System.IO.Path.GetFileName(strFile);
 
             bool altConfig = true;          // True to fall back to the assembly's own configuration file
 
@@ -82,8 +82,8 @@ namespace ValidateFields.Rul {
                 // file.
                 if (null != strPath) {
                     // Strip the filename entry if it was included
-                    if (strPath.EndsWith(strTemp, StringComparison.InvariantCultureIgnoreCase))
-                        strPath = strPath.Substring(0, strPath.Length - strTemp.Length);
+                    if (strPath.EndsWith(strFileName, StringComparison.InvariantCultureIgnoreCase))
+                        strPath = strPath.Substring(0, strPath.Length - strFileName.Length);
 
                     // Add a '\' to the end of path if not already there
                     if (!strPath.EndsWith(@"\\") && !strPath.EndsWith(@"/"))
@@ -93,7 +93,7 @@ namespace ValidateFields.Rul {
                     // A path of "C:\Rules" becomes "C:\Rules\" and then
                     // "C:\Rules\ValidateFields.Rul.dll.config" if the assembly file is
                     // ValidateFields.Rul.dll.
-                    map.ExeConfigFilename = string.Format("{0}{1}.config", strPath, strTemp);
+                    map.ExeConfigFilename = string.Format("{0}{1}.config", strPath, strFileName);
                     this.cfg = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
                     altConfig = (null == this.cfg);     // Check whether the App Config file is accessible or valid to use; false, if config is okay
                 }
@@ -140,23 +140,23 @@ namespace ValidateFields.Rul {
                 EventHandler save;
                 EventHandler current;
 
-                // If another thread changes d between the read and the swap, the loop retries so
+                // If another thread changes callBackHandler between the read and the swap, the loop retries so
                 // that no handler is lost.
                 do {
-                    current = this.d;
+                    current = this.callBackHandler;
                     save = (EventHandler)Delegate.Combine(current, value);
                 }
-                while (current != System.Threading.Interlocked.CompareExchange(ref this.d, save, current));
+                while (current != System.Threading.Interlocked.CompareExchange(ref this.callBackHandler, save, current));
             }
             remove {
                 EventHandler save;
                 EventHandler current;
 
                 do {
-                    current = this.d;
+                    current = this.callBackHandler;
                     save = (EventHandler)Delegate.Remove(current, value);
                 }
-                while (current != System.Threading.Interlocked.CompareExchange(ref this.d, save, current));
+                while (current != System.Threading.Interlocked.CompareExchange(ref this.callBackHandler, save, current));
             }
         }
 
@@ -169,8 +169,8 @@ namespace ValidateFields.Rul {
                 this.oEvent = new object[2] { strName, Data };
 
             // Notify the calling host of the event
-            if (d != null)
-                this.d(this, System.EventArgs.Empty);
+            if (callBackHandler != null)
+                this.callBackHandler(this, System.EventArgs.Empty);
         }
 
         // Override to handle custom Get requests
