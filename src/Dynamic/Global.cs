@@ -211,8 +211,7 @@ namespace Dynamic
             XmlDocument defaultRulesetDoc = new XmlDocument();
             defaultRulesetDoc.LoadXml(defaultRulesetXML);
 
-            XmlDocument configDoc = new XmlDocument();
-            configDoc = FromEncodedXML(configXML);
+            XmlDocument configDoc = FromEncodedXML(configXML);
 
             return ToRulesetXML(configDoc, defaultRulesetDoc);
         }
