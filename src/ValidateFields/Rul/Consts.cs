@@ -62,9 +62,6 @@ namespace ValidateFields.Rul
             }
         }
 
-        /// <summary>
-        /// Indexes match ActualValue order in DATE_REFORMATS.
-        /// </summary>
         public const string NUM_EMPTY_CONV_VALUE = "-1";
         public static List<int> LIST_DECIMAL_PRECISION = new List<int>{ 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
 
@@ -86,10 +83,8 @@ namespace ValidateFields.Rul
                 if (_dateFormats != null)
                     return _dateFormats;
 
-                var dates = DATE_REFORMATS;
-
                 // Split the delimited dates value
-                string[] dateItems = dates.Split('^');
+                string[] dateItems = DATE_REFORMATS.Split('^');
 
                 // Split the delimited display NTs value
                 string[] displayItems = Properties.Resources.dateReformatCmbOptionsContent
