@@ -38,7 +38,7 @@ namespace Host
             ruleset.Set("ConfigBase", args[0]);
             ruleset.Set("Application", new AppInfo { FullXML = File.ReadAllText(args[1]) });
             ruleset.Set("SetupDCO", new DcoSetup { XML = File.ReadAllText(args[2]) });
-            ruleset.Set("CurrentSetupDCO", new DcoSetupNode { Name = args[3], ObjectType = 3 });
+            ruleset.Set("CurrentSetupDCO", new DcoSetupNode { Name = args[3], ObjectType = Consts.DCO_FIELD });
             Console.WriteLine("ObjectTypes: " + ruleset.Get("ObjectTypes"));
 
             if (ruleset.ShowRuleset() == 1)
