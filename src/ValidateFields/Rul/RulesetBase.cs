@@ -140,8 +140,8 @@ namespace ValidateFields.Rul {
                 EventHandler save;
                 EventHandler current;
 
-                // If another thread changes callBackHandler between the read and the swap, the loop retries so
-                // that no handler is lost.
+                // If another thread changes callBackHandler between the read and the swap, the loop
+                // retries so that no handler is lost.
                 do {
                     current = this.callBackHandler;
                     save = (EventHandler)Delegate.Combine(current, value);
